@@ -77,6 +77,7 @@ namespace FileDownloads
                     else
                     {
                         received = 0L;
+                        total = response.ContentLength;
                     }
 
                     using (Stream input = response.GetResponseStream())

@@ -212,8 +212,8 @@ namespace MVAMS
             if (e.Error == null && e.Result != null) //Check if this worker finish work, without error and update is found.
             {
                 GetUpdates = new FileDownloader(new Uri(FileDownloadLink), FileDownloadLocation);
-                GetUpdates.AddStatusChanged(new FileDownloader.StatusChangedHandler(UpdateWorker_FindUpdate));
-                GetUpdates.AddProgressChanged(new FileDownloader.ProgressChangedHandler(SetUpdateStatus));
+                GetUpdates.StatusChanged += new FileDownloader.StatusChangedHandler(UpdateWorker_FindUpdate);
+                GetUpdates.ProgressChanged += new FileDownloader.ProgressChangedHandler(SetUpdateStatus);
                 progressBar.Value = 0;
                 ShowUpdatePanel();
             }
@@ -508,7 +508,7 @@ namespace MVAMS
             {
                 switch (e)
                 {
-                    case FileDownloader.DownloadResult.UpdateInProgress:
+                    case FileDownloader.DownloadResult.Completed:
                         try
                         {
                             System.Diagnostics.Process.Start(FileDownloadLocation);
@@ -520,10 +520,10 @@ namespace MVAMS
                             HideUpdatePanel();
                         }
                         break;
-                    case FileDownloader.DownloadResult.UpdateFinished:
+                    case FileDownloader.DownloadResult.Cancelled:
                         HideUpdatePanel();
                         break;
-                    case FileDownloader.DownloadResult.UpdateFailedCheckSum:
+                    case FileDownloader.DownloadResult.Failed:
                         MessageBox.Show(TextTable.GetString52());
                         HideUpdatePanel();
                         break;
