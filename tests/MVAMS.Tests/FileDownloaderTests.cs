@@ -172,7 +172,7 @@ namespace MVAMS.Tests
                 Address = new Uri("http://127.0.0.1:" + port + "/setup.exe");
                 listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
                 listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
+                listener.BeginGetContext(Serve, null);
             }
 
             public void Dispose()
@@ -181,18 +181,17 @@ namespace MVAMS.Tests
                 listener.Close();
             }
 
-            private void Serve()
+            private void Serve(IAsyncResult request)
             {
-                while (listener.IsListening)
+                try
                 {
-                    try
-                    {
-                        Answer(listener.GetContext());
-                    }
-                    catch (Exception)
-                    {
-                        // The client hung up early, or the listener was closed.
-                    }
+                    HttpListenerContext context = listener.EndGetContext(request);
+                    listener.BeginGetContext(Serve, null);
+                    Answer(context);
+                }
+                catch (Exception)
+                {
+                    // The client hung up early, or the listener was closed.
                 }
             }
 
