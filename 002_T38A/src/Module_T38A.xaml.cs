@@ -631,7 +631,7 @@ namespace T38A
                 UHFMFREQ.Value = 225f;
                 UHFCHAN.Value = 3;
             }
-            UHFFREQ.Value = uhfchan[0] / 1000f;
+            UHFFREQ.Value = uhfchan[UHFCHAN.Value.Value - 1] / 1000f;
             comloadcomplete = true;
         }
 
@@ -839,7 +839,7 @@ namespace T38A
                                 {
                                     amsj[id].multi_b = true;
                                     amsj[id].AddEvent(AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceGuid, stick.bpov ? -1 : stick.hid2 - 1, stick.bpov ? stick.hid : -1,
-                                AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceName, stick.bpov ? AMS.InputMappingSystem2.Joysticks[i].POVs[stick.hid].Name : AMS.InputMappingSystem2.Joysticks[i].Buttons[stick.hid - 1].Name,
+                                AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceName, stick.bpov ? AMS.InputMappingSystem2.Joysticks[i].POVs[stick.hid].Name : AMS.InputMappingSystem2.Joysticks[i].Buttons[stick.hid2 - 1].Name,
                                 stick.bpov ? (int)stick.evp : 0); //pass the index portion of HID and not the hid itself
                                 }
                             }
