@@ -141,7 +141,7 @@ namespace SharpDX.DirectInput
 
         public void Poll()
         {
-            if (!acquired || !StandInController.Attached.Contains(controller))
+            if (!acquired)
             {
                 throw new InvalidOperationException("The device is not acquired.");
             }

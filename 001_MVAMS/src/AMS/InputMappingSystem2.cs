@@ -167,7 +167,7 @@ namespace AMS
                         continue;
                     }
 
-                    for (int b = 0; b < state.Buttons.Length && !stop.WaitOne(0); b++)
+                    for (int b = 0; b < state.Buttons.Length; b++)
                     {
                         if (state.Buttons[b] != previous[i].Buttons[b])
                         {
@@ -175,7 +175,7 @@ namespace AMS
                         }
                     }
 
-                    for (int p = 0; p < state.PointOfViewControllers.Length && !stop.WaitOne(0); p++)
+                    for (int p = 0; p < state.PointOfViewControllers.Length; p++)
                     {
                         if (state.PointOfViewControllers[p] != previous[i].PointOfViewControllers[p])
                         {
@@ -184,7 +184,7 @@ namespace AMS
                     }
 
                     int[] axes = Axes(state);
-                    for (int a = 0; a < axes.Length && !stop.WaitOne(0); a++)
+                    for (int a = 0; a < axes.Length; a++)
                     {
                         if (Math.Abs(axes[a] - reported[i][a]) >= axisDelta)
                         {
