@@ -26,10 +26,13 @@ namespace MVAMS.Tests
             }
         }
 
-        [Fact]
-        public void WholeDownloadCompletesWithTheServedFile()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WholeDownloadCompletesWithTheServedFile(bool lengthUnknown)
         {
             server.Body = Content(5000);
+            server.Chunked = lengthUnknown;
             FileDownloader downloader = Downloader();
 
             Assert.True(downloader.Start());
@@ -149,13 +152,15 @@ namespace MVAMS.Tests
 
         /// <summary>
         /// Serves Body on 127.0.0.1: the part a Range header asks for when AcceptRanges is set,
-        /// else the whole of it; with HoldAfter set, it waits for Release after that many bytes.
+        /// else the whole of it, chunked with no length when Chunked is set; with HoldAfter set,
+        /// it waits for Release after that many bytes.
         /// </summary>
         private sealed class TestServer : IDisposable
         {
             internal byte[] Body;
             internal int Status = 200;
             internal bool AcceptRanges;
+            internal bool Chunked;
             internal int HoldAfter = -1;
             internal readonly ManualResetEvent Release = new ManualResetEvent(false);
             internal string LastRange;
@@ -213,7 +218,15 @@ namespace MVAMS.Tests
                 }
 
                 LastSent = Body.Length - offset;
-                response.ContentLength64 = LastSent;
+                if (Chunked)
+                {
+                    response.SendChunked = true;
+                }
+                else
+                {
+                    response.ContentLength64 = LastSent;
+                }
+
                 int held = HoldAfter < 0 ? LastSent : Math.Min(HoldAfter, LastSent);
                 HoldAfter = -1;
                 response.OutputStream.Write(Body, offset, held);

@@ -41,6 +41,7 @@ namespace FileDownloads
         private StatusChangedHandler statusChanged;
         private void DownloadWorker()
         {
+            WebResponse response = null;
             try
             {
                 long received = 0L;
@@ -58,7 +59,7 @@ namespace FileDownloads
                     request.AddRange(received);
                 }
 
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 // The response length covers only the requested range, so bytes already on disk
                 // are added back. For example, 400 on disk plus 600 returned gives 1000.
                 long total = (response.ContentLength + received);
@@ -78,6 +79,12 @@ namespace FileDownloads
                     {
                         received = 0L;
                         total = response.ContentLength;
+                    }
+
+                    // A length the server leaves out (-1) is known only when the stream ends.
+                    if (response.ContentLength < 0L)
+                    {
+                        total = long.MaxValue;
                     }
 
                     using (Stream input = response.GetResponseStream())
@@ -104,6 +111,16 @@ namespace FileDownloads
 
                             read = input.Read(buffer, 0, buffer.Length);
                             output.Flush();
+                        }
+
+                        if (read == 0 && total == long.MaxValue)
+                        {
+                            total = received;
+                            progress = 100;
+                            if (progressChanged != null)
+                            {
+                                progressChanged.Invoke(this, progress);
+                            }
                         }
 
                         input.Close();
@@ -173,6 +190,13 @@ namespace FileDownloads
                 if (statusChanged != null)
                 {
                     statusChanged.Invoke(this, DownloadResult.Failed);
+                }
+            }
+            finally
+            {
+                if (response != null)
+                {
+                    response.Close();
                 }
             }
         }

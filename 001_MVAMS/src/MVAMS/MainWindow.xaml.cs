@@ -229,9 +229,9 @@ namespace MVAMS
             {
                 if (overwrite)
                 {
-                    if (File.Exists(filename))
+                    if (File.Exists(location))
                     {
-                        File.Delete(filename);
+                        File.Delete(location);
                     }
                 }
                 BinaryReader br = new BinaryReader(sr);
