@@ -400,9 +400,10 @@ namespace T38A
             {
                 Directory.CreateDirectory(dir);
             }
+            BinaryReader file = null;
             try
             {
-                BinaryReader file = new BinaryReader(File.Open(@"Configurations\T38A\general.mlvz", FileMode.Open));
+                file = new BinaryReader(File.Open(@"Configurations\T38A\general.mlvz", FileMode.Open));
                 bool rtf = file.ReadBoolean();
                 rbn_general_defaultstate_readytofly.IsChecked = rtf;
                 rbn_general_defaultstate_coldanddark.IsChecked = !rtf;
@@ -431,6 +432,10 @@ namespace T38A
             }
             catch
             {
+                if (file != null)
+                {
+                    file.Close();
+                }
                 rbn_general_defaultstate_readytofly.IsChecked = true;
                 rbn_general_defaultstate_coldanddark.IsChecked = false;
                 abthreshold = 70;
@@ -440,7 +445,7 @@ namespace T38A
             }
             try
             {
-                BinaryReader file = new BinaryReader(File.Open(@"Configurations\T38A\misc.mlvz", FileMode.Open));
+                file = new BinaryReader(File.Open(@"Configurations\T38A\misc.mlvz", FileMode.Open));
                 double ptimp = file.ReadDouble();
                 double rtimp = file.ReadDouble();
                 bool rtdisable = file.ReadBoolean();
@@ -458,6 +463,10 @@ namespace T38A
             }
             catch
             {
+                if (file != null)
+                {
+                    file.Close();
+                }
                 sld_ptrimspeed.Value = 0.5;
                 sld_rtrimspeed.Value = 0.5;
                 cbRTDisable.IsChecked = false;
@@ -604,9 +613,10 @@ namespace T38A
         public void LoadCOM(string path)
         {
             comloadcomplete = false;
+            BinaryReader file = null;
             try
             {
-                BinaryReader file = new BinaryReader(File.Open(path, FileMode.Open));
+                file = new BinaryReader(File.Open(path, FileMode.Open));
                 for (int i = 0; i < 20; i++)
                 {
                     uhfchan[i] = file.ReadInt32();
@@ -624,6 +634,10 @@ namespace T38A
             }
             catch
             {
+                if (file != null)
+                {
+                    file.Close();
+                }
                 for (int i = 0; i < 20; i++)
                 {
                     uhfchan[i] = 225000 + i * 1000;
@@ -655,9 +669,10 @@ namespace T38A
         }
         public void LoadNAVRAD(string path)
         {
+            BinaryReader file = null;
             try
             {
-                BinaryReader file = new BinaryReader(File.Open(path, FileMode.Open));
+                file = new BinaryReader(File.Open(path, FileMode.Open));
                 TCNCHAN.Value = file.ReadInt32();
                 cmb_mu_tcnband.SelectedIndex = file.ReadInt32();
 
@@ -667,6 +682,10 @@ namespace T38A
             }
             catch
             {
+                if (file != null)
+                {
+                    file.Close();
+                }
                 TCNCHAN.Value = 100;
                 cmb_mu_tcnband.SelectedIndex = 0;
                 ILSFREQ.Value = 108.1f;
@@ -792,6 +811,7 @@ namespace T38A
             for (int i = 0; i < AMS.InputMappingSystem2.Joysticks.Count; i++)
             {
                 LoadFltCtrls(AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceGuid, AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceName);
+                BinaryReader file = null;
                 try
                 {
                     string name = AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceGuid.ToString();
@@ -805,7 +825,7 @@ namespace T38A
                         stick.set = false;
                         stick.mods = new bool[3];
                     }
-                    BinaryReader file = new BinaryReader(File.Open(@"Configurations\T38A\" + name + ".mlvz", FileMode.Open));
+                    file = new BinaryReader(File.Open(@"Configurations\T38A\" + name + ".mlvz", FileMode.Open));
                     int numevent = file.ReadInt32();
                     for (int j = 0; j < numevent; j++)
                     {
@@ -858,6 +878,10 @@ namespace T38A
                 }
                 catch
                 {
+                    if (file != null)
+                    {
+                        file.Close();
+                    }
                     string guid = AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceGuid.ToString();
                     if ((AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceName.Contains("Joystick") && (AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceName.Contains("Warthog")) && (File.Exists(@"Configurations\T38A\COMM_Stick.mlvz"))))
                     {
@@ -963,9 +987,12 @@ namespace T38A
                 Directory.CreateDirectory(dir2);
             }
             thrtax.Clear();
-            if (File.Exists(@"Configurations\T38A\axis.cfg"))
-                File.Delete(@"Configurations\T38A\axis.cfg");
-            File.Copy(@"Configurations\T38A\ControlConfig\axis.cfg", @"Configurations\T38A\axis.cfg");
+            if (File.Exists(@"Configurations\T38A\ControlConfig\axis.cfg"))
+            {
+                if (File.Exists(@"Configurations\T38A\axis.cfg"))
+                    File.Delete(@"Configurations\T38A\axis.cfg");
+                File.Copy(@"Configurations\T38A\ControlConfig\axis.cfg", @"Configurations\T38A\axis.cfg");
+            }
             for (int i = 0; i < AMS.InputMappingSystem2.Joysticks.Count; i++)
             {
                 if (File.Exists(@"Configurations\T38A\ControlConfig\" + AMS.InputMappingSystem2.Joysticks[i].Js.Information.InstanceName + ".mlvz"))
@@ -1259,6 +1286,13 @@ namespace T38A
                 {
                     debug.Close();
                     debug.Dispose();
+                }
+            }
+            finally
+            {
+                if (debug != null)
+                {
+                    debug.Close();
                 }
             }
 
