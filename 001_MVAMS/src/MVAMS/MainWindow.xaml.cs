@@ -26,14 +26,14 @@ namespace MVAMS
     {
 
         #region Updater
-        private FileDownloader GetUpdates;
+        private FileDownloader UpdateDownloader;
         private string FileDownloadLocation = "";
         private string FileDownloadLink = "";
         #endregion
 
         #region Thread Handler
         private BackgroundWorker UpdateWorker;
-        private int ClosingModuleIndex = -1;
+        private int ActiveModuleIndex = -1;
         #endregion
 
         #region Initialize Function
@@ -45,8 +45,8 @@ namespace MVAMS
             FileDownloadLink = TextTable.GetString6();
 
             UpdateWorker = new BackgroundWorker();
-            UpdateWorker.DoWork += new DoWorkEventHandler(UpdateWorker_FindUpdate);
-            UpdateWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(UpdateWorker_FindUpdate);
+            UpdateWorker.DoWork += new DoWorkEventHandler(UpdateWorker_DoWork);
+            UpdateWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(UpdateWorker_RunWorkerCompleted);
 
             string ApplicationFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), TextTable.GetString7());
 
@@ -152,9 +152,9 @@ namespace MVAMS
                 {
                     using (Stream WebStream = WebResp.GetResponseStream())
                     {
-                        using (StreamReader WebSreader = new StreamReader(WebStream))
+                        using (StreamReader WebStreamReader = new StreamReader(WebStream))
                         {
-                            webResponse = WebSreader.ReadToEnd();
+                            webResponse = WebStreamReader.ReadToEnd();
                         }
                     }
                 }
@@ -163,7 +163,7 @@ namespace MVAMS
             return webResponse;
         }
 
-        private void UpdateWorker_FindUpdate(object sender, DoWorkEventArgs e)
+        private void UpdateWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -207,13 +207,13 @@ namespace MVAMS
             catch { }
         }
 
-        private void UpdateWorker_FindUpdate(object sender, RunWorkerCompletedEventArgs e)
+        private void UpdateWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (e.Error == null && e.Result != null) //Check if this worker finish work, without error and update is found.
             {
-                GetUpdates = new FileDownloader(new Uri(FileDownloadLink), FileDownloadLocation);
-                GetUpdates.StatusChanged += new FileDownloader.StatusChangedHandler(UpdateWorker_FindUpdate);
-                GetUpdates.ProgressChanged += new FileDownloader.ProgressChangedHandler(SetUpdateStatus);
+                UpdateDownloader = new FileDownloader(new Uri(FileDownloadLink), FileDownloadLocation);
+                UpdateDownloader.StatusChanged += new FileDownloader.StatusChangedHandler(UpdateDownloader_StatusChanged);
+                UpdateDownloader.ProgressChanged += new FileDownloader.ProgressChangedHandler(UpdateDownloader_ProgressChanged);
                 progressBar.Value = 0;
                 ShowUpdatePanel();
             }
@@ -344,7 +344,7 @@ namespace MVAMS
             //Dynamically load available modules
         }
 
-        private void OpenModuleList_Set(object sender, EventArgs e)
+        private void OpenModuleList_Completed(object sender, EventArgs e)
         {
             menuToggle.IsChecked = true;
             ModuleListSwitcher();
@@ -354,17 +354,17 @@ namespace MVAMS
         {
             try
             {
-                if (ClosingModuleIndex >= 0)
+                if (ActiveModuleIndex >= 0)
                 {
                     try
                     {
-                        CallModuleMember(ModuleController.Modules[ClosingModuleIndex].Component, TextTable.GetString30());
-                        ClosingModuleIndex = -1;
+                        CallModuleMember(ModuleController.Modules[ActiveModuleIndex].Component, TextTable.GetString30());
+                        ActiveModuleIndex = -1;
                     }
                     catch { }
                 }
                 CallModuleMember(ModuleController.Modules[Position].Component, TextTable.GetString31());
-                ClosingModuleIndex = Position;
+                ActiveModuleIndex = Position;
                 detailOverlay.Visibility = Visibility.Hidden;
                 detailPanel.Children.Clear();
                 moduleNameText.Text = ModuleController.Modules[Position].ModuleName;
@@ -400,12 +400,12 @@ namespace MVAMS
             this.WindowState = WindowState.Minimized;
         }
 
-        private void _ModulePanelListButtonLocker_Checked(object sender, RoutedEventArgs e)
+        private void MenuToggle_Click(object sender, RoutedEventArgs e)
         {
             ModuleListSwitcher();
         }
 
-        private void OpenModuleList_Click(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             if (ModuleController.Modules.Count == 1)
             {
@@ -417,7 +417,7 @@ namespace MVAMS
             clipGrid.ClipToBounds = true;
             welcomeText.Opacity = 0;
             Storyboard OpenModuleList = this.Resources[TextTable.GetString47()] as Storyboard;
-            OpenModuleList.Completed += new EventHandler(OpenModuleList_Set);
+            OpenModuleList.Completed += new EventHandler(OpenModuleList_Completed);
             OpenModuleList.Begin();
             LoadModuleList();
         }
@@ -448,12 +448,12 @@ namespace MVAMS
 
         private void Form_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (ClosingModuleIndex >= 0)
+            if (ActiveModuleIndex >= 0)
             {
                 try
                 {
-                    CallModuleMember(ModuleController.Modules[ClosingModuleIndex].Component, TextTable.GetString30());
-                    ClosingModuleIndex = -1;
+                    CallModuleMember(ModuleController.Modules[ActiveModuleIndex].Component, TextTable.GetString30());
+                    ActiveModuleIndex = -1;
                 }
                 catch { }
             }
@@ -474,7 +474,7 @@ namespace MVAMS
         private void ShowUpdatePanel()
         {
             updateStatusGrid.Visibility = Visibility.Visible;
-            errorGrid.Visibility = Visibility.Hidden;
+            progressGrid.Visibility = Visibility.Hidden;
             updatePanel.IsHitTestVisible = true;
             ((Storyboard)this.Resources[TextTable.GetString45()]).Begin();
         }
@@ -502,7 +502,7 @@ namespace MVAMS
         #endregion
 
         #region Updater Event Catcher
-        private void UpdateWorker_FindUpdate(object sender, FileDownloader.DownloadResult e)
+        private void UpdateDownloader_StatusChanged(object sender, FileDownloader.DownloadResult e)
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
@@ -533,7 +533,7 @@ namespace MVAMS
             }));
         }
 
-        private void SetUpdateStatus(object sender, int progress)
+        private void UpdateDownloader_ProgressChanged(object sender, int progress)
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
@@ -544,14 +544,14 @@ namespace MVAMS
 
         private void UpdateButton_Click(object sender, RoutedEventArgs e)
         {
-            errorGrid.Visibility = Visibility.Visible;
+            progressGrid.Visibility = Visibility.Visible;
             updateStatusGrid.Visibility = Visibility.Collapsed;
             try
             {
                 Directory.CreateDirectory(TextTable.GetString49());
             }
             catch { }
-            GetUpdates.Start();
+            UpdateDownloader.Start();
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
@@ -559,12 +559,12 @@ namespace MVAMS
             HideUpdatePanel();
             FileDownloadLink = TextTable.GetString6();
             FileDownloadLocation = TextTable.GetString6();
-            GetUpdates = null;
+            UpdateDownloader = null;
         }
 
-        private void MoveToGoogle_Click(object sender, RoutedEventArgs e)
+        private void CancelDownloadButton_Click(object sender, RoutedEventArgs e)
         {
-            GetUpdates.Cancel(false);
+            UpdateDownloader.Cancel(false);
         }
 
         internal class VersionNumber
