@@ -4,7 +4,6 @@ namespace FileDownloads
     using System.Diagnostics;
     using System.IO;
     using System.Net;
-    #pragma warning disable 1701, 1702
     /// <summary>
     /// Downloads on a background thread and resumes from the length of any file already at the
     /// path. Handlers run on the worker thread, except Starting and Resuming, which run on the
@@ -12,14 +11,14 @@ namespace FileDownloads
     /// </summary>
     internal class FileDownloader
     {
-        private enum DownloadState : int
+        private enum DownloadState
         {
             Running = 0,
             Cancelled = 1,
             Paused = 2,
         }
 
-        public enum DownloadResult : int
+        public enum DownloadResult
         {
             Starting = 0,
             Completed = 1,
@@ -48,8 +47,7 @@ namespace FileDownloads
                 // Bytes already on disk become the resume offset. A missing file starts at zero.
                 if (File.Exists(filePath))
                 {
-                    FileInfo existing = new FileInfo(filePath);
-                    received = existing.Length;
+                    received = new FileInfo(filePath).Length;
                 }
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
@@ -62,7 +60,7 @@ namespace FileDownloads
                 response = request.GetResponse();
                 // The response length covers only the requested range, so bytes already on disk
                 // are added back. For example, 400 on disk plus 600 returned gives 1000.
-                long total = (response.ContentLength + received);
+                long total = response.ContentLength + received;
                 // Case-insensitive header comparison that decides whether the received data
                 // continues the file on disk.
                 bool canAppend = string.Compare(response.Headers[TextTable.GetString0()], TextTable.GetString1(), true) == 0;
@@ -96,10 +94,10 @@ namespace FileDownloads
                         while (read > 0 && state == DownloadState.Running)
                         {
                             output.Write(buffer, 0, read);
-                            received = (received + read);
+                            received += read;
                             // For example, 512 of 2048 bytes gives 25. Progress is reported only
                             // when the whole percent changes.
-                            int percent = (int)(((double)received / (double)total) * 100d);
+                            int percent = (int)((double)received / total * 100d);
                             if (percent != progress)
                             {
                                 progress = percent;
@@ -394,5 +392,4 @@ namespace FileDownloads
             return StartThread(false);
         }
     }
-    #pragma warning restore 1701, 1702
 }

@@ -1,7 +1,6 @@
 namespace MVAMS
 {
     using System;
-    using System.CodeDom.Compiler;
     using System.Windows;
 
     public class App : Application

@@ -184,15 +184,15 @@ namespace MVAMS
                             WebUpdate = System.Xml.Linq.XElement.Load(WebReader);
                         }
 
-                        string LocalVersion = LocalUpdate.Element(TextTable.GetString39()).Value.ToString();
-                        string WebVersion = WebUpdate.Element(TextTable.GetString39()).Value.ToString();
+                        string LocalVersion = LocalUpdate.Element(TextTable.GetString39()).Value;
+                        string WebVersion = WebUpdate.Element(TextTable.GetString39()).Value;
                         VersionNumber LocalFormat = new VersionNumber(LocalVersion);
                         VersionNumber WebFormat = new VersionNumber(WebVersion);
 
                         if (WebFormat.IsNewerThan(LocalFormat))
                         {
                             e.Result = true;
-                            FileDownloadLink = WebUpdate.Element(TextTable.GetString40()).Value.ToString();
+                            FileDownloadLink = WebUpdate.Element(TextTable.GetString40()).Value;
                             FileDownloadLocation = TextTable.GetString41() + (string)e.Argument + TextTable.GetString42();
                             if (File.Exists(FileDownloadLocation))
                             {
@@ -537,7 +537,7 @@ namespace MVAMS
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
-                progressBar.Value = (double)progress;
+                progressBar.Value = progress;
             }));
         }
         #endregion
