@@ -523,7 +523,7 @@ namespace T38A
             GetPrivateProfileString("Audio", "Ambient", "100", temp, 255, @"Configurations\T38A\audio.cfg");
             string str = temp.ToString();
             sld_ambient.Value = Convert.ToDouble(str);
-            pct_ambient.Text = ((double)sld_ambient.Value).ToString("F0") + "%";
+            pct_ambient.Text = sld_ambient.Value.ToString("F0") + "%";
         }
 
         public void SaveSND()
@@ -534,7 +534,7 @@ namespace T38A
                 Directory.CreateDirectory(dir);
             }
 
-            WritePrivateProfileString("Audio", "Ambient", ((double)sld_ambient.Value).ToString("F0"), @"Configurations\T38A\audio.cfg");
+            WritePrivateProfileString("Audio", "Ambient", sld_ambient.Value.ToString("F0"), @"Configurations\T38A\audio.cfg");
         }
 
         private void ExpDTM(object sender, RoutedEventArgs e)
@@ -625,10 +625,10 @@ namespace T38A
                 UHFMFREQ.Value = temp / 1000.0f;
                 UHFCHAN.Value = file.ReadInt32();
                 int temp2 = file.ReadInt32();
-                M2_1000.Value = (short)((int)(temp2 / 1000));
-                M2_100.Value = (short)((int)(temp2 / 100 % 10));
-                M2_10.Value = (short)((int)(temp2 / 10 % 10));
-                M2_1.Value = (short)((int)(temp2 % 10));
+                M2_1000.Value = (short)(temp2 / 1000);
+                M2_100.Value = (short)(temp2 / 100 % 10);
+                M2_10.Value = (short)(temp2 / 10 % 10);
+                M2_1.Value = (short)(temp2 % 10);
                 file.Close();
                 file.Dispose();
             }
@@ -1300,7 +1300,6 @@ namespace T38A
         private int EnumToInt(HWEVENTS ev)
         {
             var upt = System.Enum.GetUnderlyingType(ev.GetType());
-            Convert.ChangeType(ev, upt);
 
             return Convert.ToInt32(Convert.ChangeType(ev, upt));
         }
@@ -2641,7 +2640,7 @@ namespace T38A
 
         private void Set_Vol(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            pct_ambient.Text = ((double)sld_ambient.Value).ToString("F0") + "%";
+            pct_ambient.Text = sld_ambient.Value.ToString("F0") + "%";
         }
 
         #endregion
